@@ -158,7 +158,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 		if (!m_hasCapturedScreenshot)
 		{
 			// The button stays disabled after a successful capture; only a Medals display
-			// re-enables it.
+			// re-enables it. A failed capture re-enables it in TidyUpCapture.
 			m_button.controlIsEnabled = false;
 
 			if (m_raceManager != null)
@@ -207,6 +207,13 @@ public class PipeGUI_ShareResult : MonoBehaviour
 		if (TimeEx.IsAvailable)
 		{
 			TimeEx.RequestUnPause(PauseLevel.Gameplay);
+		}
+		// A failed capture shows the share button again, so the user can retry.
+		if (!m_hasCapturedScreenshot)
+		{
+			m_button.controlIsEnabled = m_enableShare;
+			m_button.renderer.enabled = m_enableShare;
+			m_text.renderer.enabled = m_enableShare;
 		}
 	}
 
@@ -369,8 +376,6 @@ public class PipeGUI_ShareResult : MonoBehaviour
 
 			// Keep waiting for the file to exist
 			int numWaits = 10;
-			// numWaits is shared with the read loop below. The read gets only the attempts left
-			// after the file appears, and none at all if all 10 were used up waiting.
 			while (numWaits-- > 0 && !File.Exists(tempScreenshotPath))
 			{
 				yield return StartCoroutine(WaitForRealSeconds(0.5f));
@@ -384,6 +389,8 @@ public class PipeGUI_ShareResult : MonoBehaviour
 			}
 
 			byte[] srcBytes = null;
+			// The read gets its own 10 attempts, however long the file took to appear.
+			numWaits = 10;
 			while (numWaits-- > 0)
 			{
 				try
