@@ -313,13 +313,13 @@ public class PipeGUI_ShareResult : MonoBehaviour
 	{
 		if (TimeEx.IsAvailable)
 		{
-			float startTime = 0.0f;
+			float elapsedTime = 0.0f;
 			// Sums game-level delta time, so the wait pauses while the game itself is paused. Time
 			// spent under the gameplay pause still counts.
-			while (startTime < _seconds)
+			while (elapsedTime < _seconds)
 			{
 				yield return null;
-				startTime += TimeEx.DeltaTime(PauseLevel.Game);
+				elapsedTime += TimeEx.DeltaTime(PauseLevel.Game);
 			}
 		}
 		else
@@ -443,9 +443,9 @@ public class PipeGUI_ShareResult : MonoBehaviour
 				yield break;
 			}
 
-			int screenWidth = UnityEngine.Screen.width;
-			int screenHeight = UnityEngine.Screen.height;
-			float aspect = (float)screenWidth / (float)screenHeight;
+			int screenWidth = Screen.width;
+			int screenHeight = Screen.height;
+			float aspect = (float)screenWidth / screenHeight;
 			// Only downscales, never upscales. For example, 1280x720 with a max of 512 gives
 			// 512x288 (aspect 1.777, 512/1.777 = 288).
 			int captureWidth = Math.Min(m_maxCaptureWidth, screenWidth);
@@ -491,8 +491,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 						Color c1 = texture.GetPixelBilinear(xLo, yHi);
 						Color c2 = texture.GetPixelBilinear(xHi, yLo);
 						Color c3 = texture.GetPixelBilinear(xHi, yHi);
-						Color dstPixel = (c0 + c1 + c2 + c3) * 0.25f;
-						dstPixels[x + dstY] = dstPixel;
+						dstPixels[x + dstY] = (c0 + c1 + c2 + c3) * 0.25f;
 					}
 					// Yields every 8 rows (including row 0), keeping each frame's work small.
 					if (y % c_processLinesPerFrame == 0)
@@ -679,8 +678,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 
 		if (m_twitterText != null)
 		{
-			var isLoggedIn = TwitterAndroid.isLoggedIn();
-			if (isLoggedIn)
+			if (TwitterAndroid.isLoggedIn())
 			{
 				Tweet();
 			}
@@ -835,8 +833,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 
 		if (m_facebookText != null)
 		{
-			var isLoggedIn = FacebookAndroid.isSessionValid();
-			if (isLoggedIn)
+			if (FacebookAndroid.isSessionValid())
 			{
 				PostToFacebook();
 			}
@@ -928,7 +925,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 		{
 			// For this error, one retry logs out and reposts after the logout event, which forces
 			// a fresh login.
-			bool retry = m_canRetryFacebookPost && !string.IsNullOrEmpty(errorString) && errorString.Contains("FileNotFoundException");;
+			bool retry = m_canRetryFacebookPost && !string.IsNullOrEmpty(errorString) && errorString.Contains("FileNotFoundException");
 			m_hasPostedFacebook = false;
 			m_canRetryFacebookPost = false;
 			// Logs the raw error argument, which is empty when the error came from the result
