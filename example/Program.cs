@@ -1,5 +1,5 @@
-// Starts the results screen on a screen image, runs every job as the engine and a player would, and
-// prints what came of each.
+// Starts the results screen on a screen image, shares the result and switches the sprite variations as
+// the engine and a player would, and prints what came of each.
 using System;
 using StbImageSharp;
 using UnityEngine;
